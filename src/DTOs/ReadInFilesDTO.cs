@@ -1,5 +1,4 @@
 using Insight.ArcReachHeaterData.UI.Common.Constants;
-using Insight.ArcReachHeaterData.UI.Common.Media;
 using Insight.ArcReachHeaterData.UI.DTOs;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-using Insight.ArcReachHeaterData.UI.Common;
+using Constants = Insight.ArcReachHeaterData.UI.Common.Constants;
 using Insight.ArcReachHeaterData.UI.Properties;
 using System;
 using System.Collections.Generic;

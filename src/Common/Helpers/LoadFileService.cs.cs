@@ -545,10 +545,12 @@ namespace Insight.ArcReachHeaterData.UI.Common.Helpers
                 var maxIndex = readingData.Count() + columnIndex - 1;
                 DynamicColumnConfig.Columns.Add(new DynamicColumnDTO { DataField = "ReadingTime", Width = 175, CustomLabel = Properties.Resources.Temperature_Time + " (" + timezone + ")", TemperatureScale = temperatureScale, IsSensorSelected = true });
 
+                // Every column of the device keeps the device's first column as its parent.
+                var parentId = columnIndex;
                 for (int i = columnIndex; i < maxIndex; i++)
                 {
                     var dataField = labelPrefix + i.ToString().PadLeft(2, '0');
-                    DynamicColumnConfig.Columns.Add(new DynamicColumnDTO { DataField = dataField ?? "", Width = 100, Converter = "DecimalToStringConverter", ParentId = columnIndex, Index = columnIndex, Name = dataField ?? "", CustomLabel = string.Empty, TemperatureScale = temperatureScale, IsSensorSelected = true });
+                    DynamicColumnConfig.Columns.Add(new DynamicColumnDTO { DataField = dataField ?? "", Width = 100, Converter = "DecimalToStringConverter", ParentId = parentId, Index = columnIndex, Name = dataField ?? "", CustomLabel = string.Empty, TemperatureScale = temperatureScale, IsSensorSelected = true });
                     columnIndex++;
                 }
             });

@@ -10,7 +10,6 @@ using Insight.ArcReachHeaterData.UI.Common.Commands;
 using Insight.ArcReachHeaterData.UI.Logging;
 using Insight.ArcReachHeaterData.UI.DTOs;
 using Newtonsoft.Json;
-using DevExpress.Xpf.Charts.Native;
 using Newtonsoft.Json.Linq;
 using Insight.ArcReachHeaterData.UI.ViewModels.Base;
 using System.Collections.Generic;
@@ -748,7 +747,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
                 // so non-empty, string. An identifier starting with "." is rejected.
                 if (this.JointIdentifier1.Substring(0, 1) == ".")
                 {
-                    validationErrors.Add(string.Format(Resources.Error_Common_InValidCharacter, JointIdentifierLabel1));
+                    validationErrors.Add(string.Format(Resources.Error_Common_InValidCharacter, JointIdentifierLabel1, "."));
                 }
             }
             if (HasJointIdentifier2 && AppContext.Settings.IsJointIdentifierRequired2 && string.IsNullOrWhiteSpace(this.JointIdentifier2))
@@ -797,7 +796,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
 
             decimal? maximumMinimumPreheatTemp = (AppContext.Settings.TemperatureScale == "C") ? 5555 : 9999;
             decimal minimumMinimumPreheatTemp = (AppContext.Settings.TemperatureScale == "C") ? 6 : 10;
-            if (AppContext.Settings.IsMaximumPreheatTempRequired && !PreheatMinimumTemp.HasValue)
+            if (AppContext.Settings.IsMinimumPreheatTempRequired && !PreheatMinimumTemp.HasValue)
             {
                 validationErrors.Add(string.Format(Resources.Error_Common_IsRequired, Resources.Temperature_MinimumTemp));
             }
