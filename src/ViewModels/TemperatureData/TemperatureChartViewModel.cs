@@ -892,16 +892,23 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 
 			if (!string.IsNullOrWhiteSpace(AppContext.StartupFileName))
 			{
+				string startupFileName = AppContext.StartupFileName;
+				// Cleared before reading so that a later visit does not read the startup file again.
+				AppContext.StartupFileName = "";
 				List<UserFileListDTO> files = new List<UserFileListDTO>();
 				files.Add(new UserFileListDTO()
 				{
-					FileName = AppContext.StartupFileName,
+					FileName = startupFileName,
 					IsAddFile = false
 				});
 				try
 				{
 					AddBusyWait();
-					await ReadFile(files);
+					// Verified and shown as a file picked with Load is.
+					if (await ReadFile(files))
+					{
+						await VerifyReadInFiles();
+					}
 				}
 				finally
 				{
