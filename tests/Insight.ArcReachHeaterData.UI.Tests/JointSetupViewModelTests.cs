@@ -1,0 +1,87 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Insight.ArcReachHeaterData.UI.DTOs;
+using Insight.ArcReachHeaterData.UI.ViewModels.JointSetup;
+using Newtonsoft.Json;
+using Xunit;
+using AppContext = Insight.ArcReachHeaterData.UI.Common.AppContext;
+
+namespace Insight.ArcReachHeaterData.UI.Tests
+{
+    /// <summary>
+    /// The joint setup page opened with a .mlrset setup file given at start.
+    /// </summary>
+    public class JointSetupViewModelTests
+    {
+        [Fact]
+        public async Task StartupSetupFileFillsFieldsInSettingsScaleAndLaterVisitConvertsThem()
+        {
+            var viewModel = new JointSetupViewModel();
+            AppContext.StartupFileName = TestFiles.Path("Setup.mlrset");
+            try
+            {
+                await viewModel.OnLoaded();
+
+                Assert.Equal("", AppContext.StartupFileName);
+                Assert.Equal("Setup.mlrset", viewModel.FileName);
+                Assert.Equal("Weld", viewModel.JointIdentifierLabel1);
+                Assert.Equal("W-12", viewModel.JointIdentifier1);
+                Assert.Equal("Tech B", viewModel.Technician);
+                Assert.Equal(new int?[] { 150, 200, 250 }, new[] { viewModel.PreheatMinimumTemp, viewModel.PreheatSetPoint, viewModel.PreheatMaximumTemp });
+                // All bakeout values of the file are zero.
+                Assert.False(viewModel.IsBakeoutEnabled);
+                Assert.Equal("JointSetup", AppContext.Settings.PageToStartOn);
+
+                AppContext.Settings.TemperatureScale = "F";
+                await viewModel.OnLoaded();
+                Assert.Equal(new int?[] { 302, 392, 482 }, new[] { viewModel.PreheatMinimumTemp, viewModel.PreheatSetPoint, viewModel.PreheatMaximumTemp });
+                Assert.Equal("F", viewModel.TemperatureScale);
+            }
+            finally
+            {
+                AppContext.Settings.TemperatureScale = "C";
+            }
+        }
+
+        [Fact]
+        public async Task SetupFileWithBakeoutFillsItsValuesAndHoldTimeParts()
+        {
+            var setup = JsonConvert.DeserializeObject<DeviceDTO>(File.ReadAllText(TestFiles.Path("Setup.mlrset")));
+            var data = JsonConvert.DeserializeObject<List<DeviceDataDTO>>(setup.Data);
+            var body = data.Single().Body.HeatCycleConfigurationBody_v2;
+            body.Bakeout_SoakTemp.Value = 100;
+            body.Bakeout_SoakTime.Value = 90;
+            body.Bakeout_EndTemp.Value = 50;
+            body.Bakeout_RampDownRate.Value = 10;
+            setup.Data = JsonConvert.SerializeObject(data);
+
+            AppContext.Settings.TemperatureScale = "F";
+            var viewModel = new JointSetupViewModel();
+            AppContext.StartupFileName = TestFiles.Write(JsonConvert.SerializeObject(setup), ".mlrset");
+            try
+            {
+                await viewModel.OnLoaded();
+            }
+            finally
+            {
+                AppContext.Settings.TemperatureScale = "C";
+            }
+
+            Assert.True(viewModel.IsBakeoutEnabled);
+            Assert.Equal(212, viewModel.HoldTemperature);
+            Assert.Equal(122, viewModel.EndTemperature);
+            // A rate converts without the 32 degree offset.
+            Assert.Equal(18, viewModel.RampDownRate);
+            Assert.Equal(1, viewModel.HoldTimeHR);
+            Assert.Equal(30, viewModel.HoldTimeMM);
+
+            // Switching bakeout off empties its values.
+            viewModel.IsBakeoutEnabled = false;
+            Assert.Null(viewModel.HoldTemperature);
+            Assert.Null(viewModel.HoldTimeHR);
+            Assert.Null(viewModel.HoldTime);
+        }
+    }
+}
