@@ -42,6 +42,18 @@ namespace Insight.ArcReachHeaterData.UI.Tests
         }
 
         [Fact]
+        public async Task DeviceRecordingInFahrenheitGivesTheSameValuesInChartPointsAndTableRows()
+        {
+            var path = TestFiles.Write(File.ReadAllText(TestFiles.Path("OneDevice.mlrdat")).Replace("Temp\\\",\\\"Unit\\\":\\\"C", "Temp\\\",\\\"Unit\\\":\\\"F"));
+            foreach (var (scale, expected) in new[] { ("C", new int?[] { -7, 38, 82 }), ("F", new int?[] { 20, 100, 180 }) })
+            {
+                var file = (await new LoadFileService().ReadingUserFiles(TestFiles.List(path), scale)).Single();
+                Assert.Equal(expected, file.ChartTemperatureData.Where(f => f.SensorName == "TC01" && f.ReadingValue != null).Select(f => f.ReadingValue));
+                Assert.Equal(expected, file.TemperatureData.Select(f => f.TC01));
+            }
+        }
+
+        [Fact]
         public async Task MergedDevicesTakeTheSecondSensorRangeAndJoinOnReadingTime()
         {
             var files = await new LoadFileService().ReadingUserFiles(TestFiles.List(TestFiles.Path("OneDevice.mlrdat"), TestFiles.Path("SecondDevice.mlrdat")), "C");

@@ -324,7 +324,7 @@ namespace Insight.ArcReachHeaterData.UI.Common.Helpers
                     // already been added.
                     try
                     {
-                        tempData.DataViewTemperatureData.Add(await LoadDataTemperatureDataSingle(readings, readingTime, columnIndex, leadoffTemp, tcColumns, temperatureScale, "TC"));
+                        tempData.DataViewTemperatureData.Add(await LoadDataTemperatureDataSingle(readings, readingTime, columnIndex, leadoffTemp, tcColumns, fileTempScale, temperatureScale, "TC"));
                     }
                     catch (Exception ex)
                     {
@@ -423,12 +423,11 @@ namespace Insight.ArcReachHeaterData.UI.Common.Helpers
 
         /// <summary>
         /// Builds one table row from a raw row. Element 0 is the offset and is skipped, and values
-        /// are always converted from Celsius here.
+        /// are converted from the trace's unit, as the chart points are.
         /// </summary>
-        private async Task<TemperatureDataDataViewDTO> LoadDataTemperatureDataSingle(List<double> readings, DateTime readingTime, int startIndex, decimal leadoffTemp, DynamicColumnConfigDTO tcColumns, string temperatureScale, string labelPrefix)
+        private async Task<TemperatureDataDataViewDTO> LoadDataTemperatureDataSingle(List<double> readings, DateTime readingTime, int startIndex, decimal leadoffTemp, DynamicColumnConfigDTO tcColumns, string fileTempScale, string temperatureScale, string labelPrefix)
         {
             var tempData = new TemperatureDataDataViewDTO();
-            var fileTempScale = "C";
 
             int? readingValue = null;
 
