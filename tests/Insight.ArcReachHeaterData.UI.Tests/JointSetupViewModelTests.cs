@@ -18,6 +18,7 @@ namespace Insight.ArcReachHeaterData.UI.Tests
         [Fact]
         public async Task StartupSetupFileFillsFieldsInSettingsScaleAndLaterVisitConvertsThem()
         {
+            AppContext.Settings.TemperatureScale = "F";
             var viewModel = new JointSetupViewModel();
             AppContext.StartupFileName = TestFiles.Path("Setup.mlrset");
             try
@@ -29,15 +30,15 @@ namespace Insight.ArcReachHeaterData.UI.Tests
                 Assert.Equal("Weld", viewModel.JointIdentifierLabel1);
                 Assert.Equal("W-12", viewModel.JointIdentifier1);
                 Assert.Equal("Tech B", viewModel.Technician);
-                Assert.Equal(new int?[] { 150, 200, 250 }, new[] { viewModel.PreheatMinimumTemp, viewModel.PreheatSetPoint, viewModel.PreheatMaximumTemp });
-                // All bakeout values of the file are zero.
+                Assert.Equal(new int?[] { 302, 392, 482 }, new[] { viewModel.PreheatMinimumTemp, viewModel.PreheatSetPoint, viewModel.PreheatMaximumTemp });
+                // All bakeout values of the file (in °C) are zero: 0 °C is not taken for 32 °F.
                 Assert.False(viewModel.IsBakeoutEnabled);
                 Assert.Equal("JointSetup", AppContext.Settings.PageToStartOn);
 
-                AppContext.Settings.TemperatureScale = "F";
+                AppContext.Settings.TemperatureScale = "C";
                 await viewModel.OnLoaded();
-                Assert.Equal(new int?[] { 302, 392, 482 }, new[] { viewModel.PreheatMinimumTemp, viewModel.PreheatSetPoint, viewModel.PreheatMaximumTemp });
-                Assert.Equal("F", viewModel.TemperatureScale);
+                Assert.Equal(new int?[] { 150, 200, 250 }, new[] { viewModel.PreheatMinimumTemp, viewModel.PreheatSetPoint, viewModel.PreheatMaximumTemp });
+                Assert.Equal("C", viewModel.TemperatureScale);
             }
             finally
             {

@@ -439,10 +439,10 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
             }
 
             //bakeout setting
-            int holdTemperature = Convert.ToInt32(TemperatureHelpers.ConvertTemperature(headerData.Bakeout_EndTemp?.Value, headerData.Bakeout_EndTemp?.Unit, TemperatureScale, 0));
-            // Used only in the all-zero test below. These values are recomputed when the
-            // properties are filled.
-            int soakTemperature = Convert.ToInt32(TemperatureHelpers.ConvertTemperature(headerData.Bakeout_SoakTemp?.Value, headerData.Bakeout_SoakTemp?.Unit, TemperatureScale, 0));
+            int holdTemperature = Convert.ToInt32(headerData.Bakeout_EndTemp?.Value);
+            // Used only in the all-zero test below, in the file's own scale. These values are
+            // converted when the properties are filled.
+            int soakTemperature = Convert.ToInt32(headerData.Bakeout_SoakTemp?.Value);
 
             TimeSpan? soakTime = null;
             // The soak time is kept as a raw number of minutes. It is turned into a TimeSpan only
@@ -465,7 +465,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
                 temperatureRateRaw == 0)
             {
                 // This method only ever switches bakeout off, and only when all four bakeout
-                // values come out as zero. It relies on OnLoaded or ClearData having switched
+                // values of the file are zero. It relies on OnLoaded or ClearData having switched
                 // bakeout on beforehand. Missing fields count as zero, because Convert.ToInt32 of
                 // a null nullable goes through the object overload and returns 0.
                 IsBakeoutEnabled = false;
