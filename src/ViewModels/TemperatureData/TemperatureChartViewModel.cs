@@ -1113,7 +1113,9 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 							row.TC11 = TemperatureHelpers.ConvertDecimalToInt(TemperatureHelpers.ConvertTemperature(row.TC11, this.TemperatureScale, AppContext.Settings.TemperatureScale));
 							row.TC12 = TemperatureHelpers.ConvertDecimalToInt(TemperatureHelpers.ConvertTemperature(row.TC12, this.TemperatureScale, AppContext.Settings.TemperatureScale));
 						}
-						DataViewTemperatureData = DataViewTemperatureData;
+						// A new collection, so that the data table takes the rows again and shows the
+						// converted values.
+						DataViewTemperatureData = new ObservableCollection<TemperatureDataDataViewDTO>(DataViewTemperatureData);
 					}
 
 					// Converted with 0 decimals, so the int cast drops nothing. For example, 100
