@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Insight.ArcReachHeaterData.UI.DTOs;
 using Insight.ArcReachHeaterData.UI.ViewModels.JointSetup;
@@ -39,10 +40,16 @@ namespace Insight.ArcReachHeaterData.UI.Tests
                 await viewModel.OnLoaded();
                 Assert.Equal(new int?[] { 150, 200, 250 }, new[] { viewModel.PreheatMinimumTemp, viewModel.PreheatSetPoint, viewModel.PreheatMaximumTemp });
                 Assert.Equal("C", viewModel.TemperatureScale);
+
+                // A required maximum does not make the minimum required.
+                AppContext.Settings.IsMaximumPreheatTempRequired = true;
+                viewModel.PreheatMinimumTemp = null;
+                Assert.True((bool)typeof(JointSetupViewModel).GetMethod("IsValid", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(viewModel, null));
             }
             finally
             {
                 AppContext.Settings.TemperatureScale = "C";
+                AppContext.Settings.IsMaximumPreheatTempRequired = false;
             }
         }
 
@@ -53,7 +60,8 @@ namespace Insight.ArcReachHeaterData.UI.Tests
             var data = JsonConvert.DeserializeObject<List<DeviceDataDTO>>(setup.Data);
             var body = data.Single().Body.HeatCycleConfigurationBody_v2;
             body.Bakeout_SoakTemp.Value = 100;
-            body.Bakeout_SoakTime.Value = 90;
+            body.Bakeout_SoakTime.Value = 1830;
+            body.CommandTempMax = null;
             body.Bakeout_EndTemp.Value = 50;
             body.Bakeout_RampDownRate.Value = 10;
             setup.Data = JsonConvert.SerializeObject(data);
@@ -75,8 +83,16 @@ namespace Insight.ArcReachHeaterData.UI.Tests
             Assert.Equal(122, viewModel.EndTemperature);
             // A rate converts without the 32 degree offset.
             Assert.Equal(18, viewModel.RampDownRate);
-            Assert.Equal(1, viewModel.HoldTimeHR);
+            // Hours past a day stay hours.
+            Assert.Equal(30, viewModel.HoldTimeHR);
             Assert.Equal(30, viewModel.HoldTimeMM);
+            // A limit missing from the file stays empty.
+            Assert.Null(viewModel.PreheatMaximumTemp);
+            Assert.Equal(392, viewModel.PreheatSetPoint);
+
+            // A later visit with the scale set back converts the bakeout values too.
+            await viewModel.OnLoaded();
+            Assert.Equal(new int?[] { 100, 50, 10 }, new[] { viewModel.HoldTemperature, viewModel.EndTemperature, viewModel.RampDownRate });
 
             // Switching bakeout off empties its values.
             viewModel.IsBakeoutEnabled = false;

@@ -194,7 +194,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
                     {
                         int? valuesMin = null;
                         // Empty text leaves valuesMin null. Reading its Value below then throws,
-                        // and the catch lets the value pass.
+                        // and the catch lets the value pass. Text that is not a number fails.
                         if (((string)value).Length > 0) { valuesMin = int.Parse((string)value); }
 
                         // MaxTimespanMinutes is in minutes, so 720 gives a 12-hour limit. The
@@ -258,6 +258,10 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
                     }
                 }
             }
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
+            {
+                return new System.Windows.Controls.ValidationResult(false, "Illegal characters or " + ex.Message);
+            }
             catch
             { };
 
@@ -282,8 +286,8 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
             int  minC = 6;
             int maxF =9999;
             int  minF = 10;
-            // resultValue starts at 0 and is replaced only by the range check or the single-bound
-            // checks. The two-bound check at the end reads whatever value it holds by then.
+            // resultValue starts at 0 and is replaced by the range check and by each check on
+            // bounds taken from other fields, which parse the typed value themselves.
             int? resultValue = 0;
             if (ValidationWrapper != null && ValidationWrapper.IsRequired)
             {
@@ -378,7 +382,14 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
                             }
                             else
                             {
-                                resultValue = int.Parse((string)value);
+                                try
+                                {
+                                    resultValue = int.Parse((string)value);
+                                }
+                                catch (Exception ex)
+                                {
+                                    return new System.Windows.Controls.ValidationResult(false, "Illegal characters or " + ex.Message);
+                                }
                                 if (resultValue > ValidationWrapper.MaxThanField.Value)
                                 {
                                     // EvalPropertyNameMax names the bounding field in the message.
@@ -420,7 +431,14 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
                             }
                             else
                             {
-                                resultValue = int.Parse((string)value);
+                                try
+                                {
+                                    resultValue = int.Parse((string)value);
+                                }
+                                catch (Exception ex)
+                                {
+                                    return new System.Windows.Controls.ValidationResult(false, "Illegal characters or " + ex.Message);
+                                }
                                 if (resultValue < ValidationWrapper.MinThanField.Value)
                                 {
                                     if (ValidationWrapper.EvalPropertyNameMin != null)
@@ -444,9 +462,9 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
                 }
             }
 
-            // With both bounds set, the two blocks above are skipped. resultValue here is
-            // therefore the value parsed by the range check, or 0 when that check did not run. A
-            // null resultValue never fails, since lifted comparisons return false.
+            // With both bounds set, the two blocks above are skipped, so the typed value is parsed
+            // here, as they parse it. Empty text gives a null resultValue, which never fails, since
+            // lifted comparisons return false.
             if (ValidationWrapper != null)
             {
                 if (ValidationWrapper.MaxThanField != null)
@@ -455,6 +473,14 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
                     {
                         if (value != null)
                         {
+                            try
+                            {
+                                resultValue = string.IsNullOrEmpty((string)value) ? (int?)null : int.Parse((string)value);
+                            }
+                            catch (Exception ex)
+                            {
+                                return new System.Windows.Controls.ValidationResult(false, "Illegal characters or " + ex.Message);
+                            }
                             if ((resultValue > ValidationWrapper.MaxThanField.Value) ||
                             (resultValue < ValidationWrapper.MinThanField.Value))
                             {

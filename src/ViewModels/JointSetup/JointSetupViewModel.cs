@@ -72,7 +72,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
                 NotifyPropertyChanged("IsBakeoutEnabled");
             }
         }
-        private bool _isBakeoutenabled;
+        private bool _isBakeoutenabled = true;
 
         public string JointIdentifier1 { get { return _jointIdentifier1; } set { _jointIdentifier1 = value; NotifyPropertyChanged("JointIdentifier1"); } }
         private string _jointIdentifier1;
@@ -146,12 +146,13 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
             set
             {
                 // A null value is stored as 0:00, which fills both parts, so after this setter the
-                // getter returns 0:00 rather than null. Only the Hours and Minutes components are
-                // copied; seconds are dropped. For example, 1:30:45 becomes HR 1 and MM 30.
+                // getter returns 0:00 rather than null. The whole hours, days included, and the
+                // minutes are copied; seconds are dropped. For example, 1:30:45 becomes HR 1 and
+                // MM 30, and 1 day 6:00 becomes HR 30 and MM 0.
                 _holdTime = (value.HasValue) ? value : new TimeSpan(0, 0, 0);
                 if (_holdTime.HasValue)
                 {
-                    _holdTimeHR = _holdTime.Value.Hours;
+                    _holdTimeHR = (int)_holdTime.Value.TotalHours;
                     _holdTimeMM = _holdTime.Value.Minutes;
                 }
                 NotifyPropertyChanged("HoldTime");
@@ -214,9 +215,6 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
         public override async Task OnLoaded()
         {
             await base.OnLoaded();
-            // Switched on before any load, because LoadDeviceHeaderData can only switch bakeout
-            // off.
-            IsBakeoutEnabled = true;
             SubscribeToNotifications();
             if (!string.IsNullOrWhiteSpace(AppContext.StartupFileName))
             {
@@ -224,6 +222,9 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
                 // Cleared before loading so that a later OnLoaded does not load the startup file
                 // again.
                 AppContext.StartupFileName = "";
+                // Switched on before the load, because LoadDeviceHeaderData can only switch
+                // bakeout off. A later visit keeps the bakeout state the page holds.
+                IsBakeoutEnabled = true;
                 LoadFile(startupFileName);
             }
             else
@@ -247,9 +248,9 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
         private void RefreshPage()
         {
             // TemperatureScale still holds the scale the current values were entered in. It must
-            // be updated only after the three conversions, because each conversion reads it as the
-            // source scale. Only the three preheat values are converted; the bakeout values are
-            // left as they are.
+            // be updated only after the conversions, because each conversion reads it as the
+            // source scale. The preheat and bakeout temperatures are converted, and the ramp-down
+            // rate with the rate conversion.
             if (TemperatureScale != AppContext.Settings.TemperatureScale)
             {
                 decimal? convertedTemp = TemperatureHelpers.ConvertTemperature(this.PreheatMaximumTemp, TemperatureScale, AppContext.Settings.TemperatureScale, 0);
@@ -258,6 +259,12 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
                 this.PreheatSetPoint = convertedTemp.HasValue ? Convert.ToInt32(convertedTemp.Value) : (int?)null;
                 convertedTemp = TemperatureHelpers.ConvertTemperature(this.PreheatMinimumTemp, TemperatureScale, AppContext.Settings.TemperatureScale, 0);
                 this.PreheatMinimumTemp = convertedTemp.HasValue ? Convert.ToInt32(convertedTemp.Value) : (int?)null;
+                convertedTemp = TemperatureHelpers.ConvertTemperature(this.HoldTemperature, TemperatureScale, AppContext.Settings.TemperatureScale, 0);
+                this.HoldTemperature = convertedTemp.HasValue ? Convert.ToInt32(convertedTemp.Value) : (int?)null;
+                convertedTemp = TemperatureHelpers.ConvertTemperature(this.EndTemperature, TemperatureScale, AppContext.Settings.TemperatureScale, 0);
+                this.EndTemperature = convertedTemp.HasValue ? Convert.ToInt32(convertedTemp.Value) : (int?)null;
+                convertedTemp = TemperatureHelpers.ConvertTemperatureRate(this.RampDownRate, TemperatureScale, AppContext.Settings.TemperatureScale, 0);
+                this.RampDownRate = convertedTemp.HasValue ? Convert.ToInt32(convertedTemp.Value) : (int?)null;
                 this.TemperatureScale = AppContext.Settings.TemperatureScale;
             }
             JointIdentifierLabel1 = AppContext.Settings.JointIdentifier1;
@@ -422,18 +429,18 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
                 this.JointIdentifier3 = headerData.UserDefined3?.Value;
             }
 
-            if (headerData.CommandTempMax.Value.HasValue)
+            if (headerData.CommandTempMax?.Value.HasValue == true)
             {
                 // All three preheat limits are converted using the unit stored on
                 // CommandTempTarget, not their own units. Values are rounded to whole degrees in
                 // the current TemperatureScale.
                 PreheatMaximumTemp = Convert.ToInt32(TemperatureHelpers.ConvertTemperature(headerData.CommandTempMax?.Value, headerData.CommandTempTarget?.Unit, TemperatureScale, 0));
             }
-            if (headerData.CommandTempTarget.Value.HasValue)
+            if (headerData.CommandTempTarget?.Value.HasValue == true)
             {
                 PreheatSetPoint = Convert.ToInt32(TemperatureHelpers.ConvertTemperature(headerData.CommandTempTarget?.Value, headerData.CommandTempTarget?.Unit, TemperatureScale, 0));
             }
-            if (headerData.CommandTempMin.Value.HasValue)
+            if (headerData.CommandTempMin?.Value.HasValue == true)
             {
                 PreheatMinimumTemp = Convert.ToInt32(TemperatureHelpers.ConvertTemperature(headerData.CommandTempMin?.Value, headerData.CommandTempTarget?.Unit, TemperatureScale, 0));
             }
@@ -524,15 +531,15 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
                 this.JointIdentifier3 = headerData.UserDefined3?.Value;
             }
 
-            if (headerData.CommandTempMax.Value.HasValue)
+            if (headerData.CommandTempMax?.Value.HasValue == true)
             {
                 PreheatMaximumTemp = Convert.ToInt32(TemperatureHelpers.ConvertTemperature(headerData.CommandTempMax?.Value, headerData.CommandTempTarget?.Unit, TemperatureScale, 0));
             }
-            if (headerData.CommandTempTarget.Value.HasValue)
+            if (headerData.CommandTempTarget?.Value.HasValue == true)
             {
                 PreheatSetPoint = Convert.ToInt32(TemperatureHelpers.ConvertTemperature(headerData.CommandTempTarget?.Value, headerData.CommandTempTarget?.Unit, TemperatureScale, 0));
             }
-            if (headerData.CommandTempMin.Value.HasValue)
+            if (headerData.CommandTempMin?.Value.HasValue == true)
             {
                 PreheatMinimumTemp = Convert.ToInt32(TemperatureHelpers.ConvertTemperature(headerData.CommandTempMin?.Value, headerData.CommandTempTarget?.Unit, TemperatureScale, 0));
             }
