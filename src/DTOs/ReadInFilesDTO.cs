@@ -248,7 +248,7 @@ namespace Insight.ArcReachHeaterData.UI.DTOs
                         }
 
                         //then the sensor has either temp data or is on the upper chart, chart it
-                        if (!allCharts.Columns.Any(x => x.Label.Trim().Contains(column.Label.Trim())))
+                        if (!allCharts.Columns.Any(x => x.Label.Trim() == column.Label.Trim()))
                         {
                             // The column instance from the file is added by reference, not copied.
                             allCharts.Columns.Add(column);
@@ -434,7 +434,7 @@ namespace Insight.ArcReachHeaterData.UI.DTOs
         {
             get
             {
-                return FilesReadIn.Max(f => f.PreheatMinimumTemp);
+                return FilesReadIn.Min(f => f.PreheatMinimumTemp);
             }
         }
 

@@ -1,9 +1,12 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Insight.ArcReachHeaterData.UI.Common.Constants;
 using Insight.ArcReachHeaterData.UI.Common.Helpers;
 using Insight.ArcReachHeaterData.UI.DTOs;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Insight.ArcReachHeaterData.UI.Tests
@@ -66,10 +69,15 @@ namespace Insight.ArcReachHeaterData.UI.Tests
 
             var readIn = new ReadInFilesDTO { FilesReadIn = files };
             Assert.Equal("AR100001(TC01-TC06), AR100002(TC07-TC12)", readIn.DeviceSerial);
+            // The combined minimum is the lowest of the devices' minimums.
+            second.PreheatMinimumTemp = 100;
+            Assert.Equal(100, readIn.PreheatMinimumTemp);
             var rows = readIn.TemperatureData;
             Assert.Equal(3, rows.Count);
             Assert.Equal(100, rows[1].TC01);
             Assert.Equal(110, rows[1].TC07);
+            // A label that holds another column's label does not hide that column.
+            files[0].DynamicColumnConfig.Columns.Single(f => f.Name == "TC01").CustomLabel = "near TC07";
             Assert.Equal(new[] { "TC01", "TC02", "Preheat Max", "Preheat Min", "TC07", "TC08" }, readIn.DynamicColumnConfig.Columns.Where(f => f.Name != "").Select(f => f.Name));
         }
 
@@ -82,6 +90,9 @@ namespace Insight.ArcReachHeaterData.UI.Tests
             // The same heat cycle twice: the copy is dropped and the first is marked.
             var twice = await service.ReadingUserFiles(TestFiles.List(path, path), "C");
             Assert.Equal(FileVerificationStates.Duplicate, twice.Single().Status);
+            var withOther = await service.ReadingUserFiles(TestFiles.List(path, path, TestFiles.Path("SecondDevice.mlrdat")), "C");
+            Assert.Equal(new[] { "AR100001", "AR100002" }, withOther.Select(f => f.DeviceSerial));
+            Assert.Equal(FileVerificationStates.Duplicate, withOther[0].Status);
 
             // A merged file holds an array of devices.
             var merged = TestFiles.Write("[" + File.ReadAllText(path) + "," + File.ReadAllText(TestFiles.Path("SecondDevice.mlrdat")) + "]");
@@ -89,7 +100,28 @@ namespace Insight.ArcReachHeaterData.UI.Tests
             Assert.Equal(new[] { "AR100001", "AR100002" }, devices.Select(f => f.DeviceSerial));
             Assert.All(devices, f => Assert.True(f.IsMergedFile));
 
-            Assert.Empty(await service.ReadingUserFiles(TestFiles.List(TestFiles.Write("not a data file")), "C"));
+            // A file or a device that cannot be read fails the load instead of being left out.
+            await Assert.ThrowsAnyAsync<Exception>(() => service.ReadingUserFiles(TestFiles.List(path, TestFiles.Write("not a data file")), "C"));
+            var badDevice = TestFiles.Write("[" + File.ReadAllText(path) + ",{\"Data\":\"not data\"}]");
+            await Assert.ThrowsAnyAsync<Exception>(() => service.ReadingUserFiles(TestFiles.List(badDevice), "C"));
+
+            // A file without a trace, or whose trace has no rows, is read for the page to report.
+            var noTrace = await service.ReadingUserFiles(TestFiles.List(WriteOneDevice(data => data.RemoveAt(1))), "C");
+            Assert.Empty(noTrace.Single().ChartTemperatureData);
+            var noRows = await service.ReadingUserFiles(TestFiles.List(WriteOneDevice(data => data[1].Body.TraceDataBody_v1.TraceData[0].TabularDataPeriod.Value.Clear())), "C");
+            Assert.Empty(noRows.Single().TemperatureData);
+        }
+
+        /// <summary>
+        /// Writes OneDevice.mlrdat with its data records edited.
+        /// </summary>
+        private static string WriteOneDevice(Action<List<DeviceDataDTO>> edit)
+        {
+            var device = JsonConvert.DeserializeObject<DeviceDTO>(File.ReadAllText(TestFiles.Path("OneDevice.mlrdat")));
+            var data = JsonConvert.DeserializeObject<List<DeviceDataDTO>>(device.Data);
+            edit(data);
+            device.Data = JsonConvert.SerializeObject(data);
+            return TestFiles.Write(JsonConvert.SerializeObject(device));
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Reflection;
 using Insight.ArcReachHeaterData.UI.DTOs;
 using Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData;
@@ -32,6 +33,46 @@ namespace Insight.ArcReachHeaterData.UI.Tests
 
             viewModel.ShowPreheatLinesCommand.Execute(null);
             Assert.Equal(new int?[] { 100, 180 }, new[] { viewModel.ChartTempMinimum, viewModel.ChartTempMaximum });
+
+            // Unset limits (-273.2 and 999.9 °C) are read as whole degrees and stay hidden.
+            viewModel.JointIdentifier1 = "J-007";
+            viewModel.PreheatMinimumTemp = -273;
+            viewModel.PreheatMaximumTemp = 1000;
+            Assert.False(viewModel.DisplayMinMaxButton);
+            viewModel.PreheatMinimumTemp = 150;
+            Assert.True(viewModel.DisplayMinMaxButton);
+        }
+
+        [Fact]
+        public void SavedFileAddsEachChangedIdentifierAndKeepsTheExistingChangeLogOnce()
+        {
+            var file = new SelectedFilesDTO
+            {
+                JointIdentifierDesc1 = "Joint ID",
+                JointIdentifierValue1 = "J-1",
+                JointIdentifierDesc2 = "Line",
+                JointIdentifierValue2 = "L-1",
+                Device = new DeviceDTO { ChangeLog = "earlier" }
+            };
+            var viewModel = new TemperatureChartViewModel
+            {
+                JointIdentifierLabel1 = "Joint ID",
+                JointIdentifier1 = "J-1",
+                JointIdentifierLabel2 = "Line",
+                JointIdentifier2 = "L-1",
+                DynamicColumnConfig = new DynamicColumnConfigDTO { Columns = new List<DynamicColumnDTO>() }
+            };
+            var readIn = (ReadInFilesDTO)typeof(TemperatureChartViewModel).GetField("_userSelectedFiles", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(viewModel);
+            readIn.FilesReadIn = new List<SelectedFilesDTO> { file };
+            var populate = typeof(TemperatureChartViewModel).GetMethod("PopulateModifiedDataObject", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            // Nothing edited: the change log stays as it was.
+            Assert.Equal("earlier", ((List<DeviceDTO>)populate.Invoke(viewModel, null)).Single().ChangeLog);
+
+            viewModel.JointIdentifier1 = "J-2";
+            viewModel.JointIdentifier2 = "L-2";
+            var changeLog = ((List<DeviceDTO>)populate.Invoke(viewModel, null)).Single().ChangeLog;
+            Assert.Matches(@"^\d{4}-[^,]+,Joint ID,J-1:\d{4}-[^,]+,Line,L-1:earlier$", changeLog);
         }
 
         [Fact]

@@ -231,7 +231,6 @@ namespace Insight.ArcReachHeaterData.UI.Common.Helpers
                                 file.ApplicationMessage = errorPrefix + " No data in file";
                                 file.ErrorCode = "101";
                             }
-                            // Only devices that parse without throwing are added to files.
                             files.Add(file);
                         }
                         catch (Exception ex)
@@ -240,9 +239,14 @@ namespace Insight.ArcReachHeaterData.UI.Common.Helpers
                             file.UserMessage = Properties.Resources.Temperature_CorruptFileMessage;
                             file.ApplicationMessage = errorPrefix + " Unable to parse file" + ex.Message;
                             file.ErrorCode = "102";
+                            // Added with its error, so the failure reaches the caller.
+                            files.Add(file);
                         }
 
-                        file.Status = Constants.FileVerificationStates.Validated;
+                        if (file.Status != Constants.FileVerificationStates.CorruptFile)
+                        {
+                            file.Status = Constants.FileVerificationStates.Validated;
+                        }
                     }
                 }
                 catch (Exception ex)
@@ -251,6 +255,7 @@ namespace Insight.ArcReachHeaterData.UI.Common.Helpers
                     file.ApplicationMessage = errorPrefix + " Unable to parse file" + ex.Message;
                     file.Status = Constants.FileVerificationStates.CorruptFile;
                     file.ErrorCode = "100";
+                    files.Add(file);
                 }
             });
         }
@@ -267,7 +272,7 @@ namespace Insight.ArcReachHeaterData.UI.Common.Helpers
             var fileTempScale = "C";
             int readingsCount = 0;
 
-            var readingData = deviceTraceData.TraceData?.FirstOrDefault()?.TabularDataPeriod;
+            var readingData = deviceTraceData?.TraceData?.FirstOrDefault()?.TabularDataPeriod;
 
             double offset = 0;
 
@@ -333,8 +338,7 @@ namespace Insight.ArcReachHeaterData.UI.Common.Helpers
                 }
 
                 tempData.ChartTemperaturesData.Select(f => f.SensorName).Distinct();
-                // Needs at least one chart point; if the trace has no rows, First throws here.
-                var item = tempData.ChartTemperaturesData.OrderBy(f => f.ReadingTime).First();
+                var item = tempData.ChartTemperaturesData.OrderBy(f => f.ReadingTime).FirstOrDefault();
 
 
                 //add the last reading to extend the chart line to the end.
@@ -533,7 +537,7 @@ namespace Insight.ArcReachHeaterData.UI.Common.Helpers
             var tempData = new TemperatureDataDataViewDTO();
             // If no abbreviation is found, the concatenation treats null as empty and the label
             // reads "(...) ()".
-            var timezone = TZNames.GetAbbreviationsForTimeZone(TimeZoneInfo.Local.StandardName, System.Threading.Thread.CurrentThread.CurrentUICulture.ToString())?.Standard;
+            var timezone = TZNames.GetAbbreviationsForTimeZone(TimeZoneInfo.Local.Id, System.Threading.Thread.CurrentThread.CurrentUICulture.ToString())?.Standard;
 
             var DynamicColumnConfig = new DynamicColumnConfigDTO { Columns = new List<DynamicColumnDTO>() };
 
@@ -541,7 +545,7 @@ namespace Insight.ArcReachHeaterData.UI.Common.Helpers
             {
                 // Both i and columnIndex advance together, so each column's Index equals its own
                 // number. Three column defs starting at column 1 give TC01 and TC02.
-                var maxIndex = readingData.Count() + columnIndex - 1;
+                var maxIndex = (readingData?.Count() ?? 0) + columnIndex - 1;
                 DynamicColumnConfig.Columns.Add(new DynamicColumnDTO { DataField = "ReadingTime", Width = 175, CustomLabel = Properties.Resources.Temperature_Time + " (" + timezone + ")", TemperatureScale = temperatureScale, IsSensorSelected = true });
 
                 // Every column of the device keeps the device's first column as its parent.
@@ -633,8 +637,8 @@ namespace Insight.ArcReachHeaterData.UI.Common.Helpers
 
         /// <summary>
         /// Files are grouped by serial and local start time. If any group holds more than one file,
-        /// the first file is marked Duplicate and the last file is removed. This happens once per
-        /// call, however many duplicates there are.
+        /// the group's first file is marked Duplicate and its last file is removed. This happens
+        /// once per call, however many duplicates there are.
         /// </summary>
         private async Task ValidateDuplicates(List<SelectedFilesDTO> files)
         {
@@ -644,12 +648,13 @@ namespace Insight.ArcReachHeaterData.UI.Common.Helpers
 
                 if (cnt < files.Count)
                 {
-                    var x = files.First();
+                    var duplicates = files.GroupBy(f => new { SN = f.DeviceSerial, HC = f.HeatCycleStartTime }).First(g => g.Count() > 1);
+                    var x = duplicates.First();
                     x.UserMessage = Properties.Resources.Temperature_DuplicateHeatCycleIdMessage;
                     x.ApplicationMessage = "Duplicate HeatCycleId selected";
                     x.Status = Constants.FileVerificationStates.Duplicate;
                     x.ErrorCode = "200";
-                    files.Remove(files.Last());
+                    files.Remove(duplicates.Last());
                     return;
                 }
             });

@@ -792,7 +792,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 				string value = "";
 				// Abbreviation of the local standard time zone in the UI culture. A null result
 				// prints as an empty pair of parentheses.
-				string tzDisplay = TimeZoneNames.TZNames.GetAbbreviationsForTimeZone(TimeZoneInfo.Local.StandardName, Thread.CurrentThread.CurrentUICulture.ToString())?.Standard;
+				string tzDisplay = TimeZoneNames.TZNames.GetAbbreviationsForTimeZone(TimeZoneInfo.Local.Id, Thread.CurrentThread.CurrentUICulture.ToString())?.Standard;
 
 				if (ChartViewTemperatureData != null && ChartViewTemperatureData.Any())
 				{
@@ -1067,7 +1067,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 					{
 						foreach (DynamicColumnDTO col in DynamicColumnConfig.Columns)
 						{
-							col.TemperatureScale = this.TemperatureScale;
+							col.TemperatureScale = AppContext.Settings.TemperatureScale;
 						}
 						DynamicColumnConfig = DynamicColumnConfig;
 					}
@@ -1333,6 +1333,10 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 					ApplicationLogger<TemperatureChartViewModel>.Error($"{mergeErrorMessage}");
 					await ClearData(false);
 					await ReadFile(_lastReadInFiles);
+					// The caller keeps this list as the set to fall back to, so it now names the
+					// files that stay open instead of the refused set.
+					filePaths.Clear();
+					filePaths.AddRange(_lastReadInFiles);
 				}
 			}
 			return true;
@@ -1418,6 +1422,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 			this.ChartViewTemperatureData = new ObservableCollection<TemperatureDataChartViewDTO>(ChartViewTemperatureData.OrderBy(x => x.SensorLabel));
 
 			FileVerificationStates status = await DisplayLoadFileMessages();
+			File1VerificationState = status;
 
 			this.FileList = _userSelectedFiles.FileList;
 			if (ChartViewTemperatureData != null && ChartViewTemperatureData.Count > 0)
@@ -1652,9 +1657,8 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 				{
 					AppContext.ShowErrorMessage(Properties.Resources.Temperature_OneDataPointInFile);
 					ApplicationLogger<TemperatureChartViewModel>.Error($"{file}{@"' Value' only has one readings"}");
-					dto.Status = FileVerificationStates.Validated;
+					// Only a notice: the file still goes through the hash and service checks below.
 					dto.ErrorCode = "301";
-					return FileVerificationStates.Validated;
 				}
 			}
 			else
@@ -1828,36 +1832,38 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 				{
 					if (!string.IsNullOrEmpty(file.JointIdentifierValue1) && file.JointIdentifierValue1 != JointIdentifier1)
 					{
-						// Entry form: time,description,previous value:existing log. The previous
-						// value is the saved base value when present, otherwise the value read
-						// from the file.
-						changeLog += $"{changeDate.ToString("yyyy-MM-ddThhmmttZ")},{file.JointIdentifierDesc1},{(String.IsNullOrEmpty(file.JointIdentifierBaseValue1) ? file.JointIdentifierValue1 : file.JointIdentifierBaseValue1)}:{file.ChangeLog ?? ""}";
+						// Entry form: time,description,previous value: and the existing log
+						// follows the new entries once. The previous value is the saved base value
+						// when present, otherwise the value read from the file.
+						changeLog += $"{changeDate.ToString("yyyy-MM-ddThhmmttZ")},{file.JointIdentifierDesc1},{(String.IsNullOrEmpty(file.JointIdentifierBaseValue1) ? file.JointIdentifierValue1 : file.JointIdentifierBaseValue1)}:";
 					}
 
 					if (!string.IsNullOrEmpty(file.JointIdentifierDesc1) && file.JointIdentifierDesc1 != JointIdentifierLabel1)
 					{
-						changeLog += $"{changeDate.ToString("yyyy-MM-ddThhmmttZ")},JointIdentifierDesc1,{(String.IsNullOrEmpty(file.JointIdentifierDesc1) ? file.JointIdentifierDesc1 : file.JointIdentifierDesc1)}:{file.ChangeLog ?? ""}";
+						changeLog += $"{changeDate.ToString("yyyy-MM-ddThhmmttZ")},JointIdentifierDesc1,{(String.IsNullOrEmpty(file.JointIdentifierDesc1) ? file.JointIdentifierDesc1 : file.JointIdentifierDesc1)}:";
 					}
 
 					if (!string.IsNullOrEmpty(file.JointIdentifierValue2) && file.JointIdentifierValue2 != JointIdentifier2)
 					{
-						changeLog += $"{changeDate.ToString("yyyy-MM-ddThhmmttZ")},{file.JointIdentifierDesc2},{(String.IsNullOrEmpty(file.JointIdentifierBaseValue2) ? file.JointIdentifierValue2 : file.JointIdentifierBaseValue2)}:{file.ChangeLog ?? ""}";
+						changeLog += $"{changeDate.ToString("yyyy-MM-ddThhmmttZ")},{file.JointIdentifierDesc2},{(String.IsNullOrEmpty(file.JointIdentifierBaseValue2) ? file.JointIdentifierValue2 : file.JointIdentifierBaseValue2)}:";
 					}
 
 					if (!string.IsNullOrEmpty(file.JointIdentifierDesc2) && file.JointIdentifierDesc2 != JointIdentifierLabel2)
 					{
-						changeLog += $"{changeDate.ToString("yyyy-MM-ddThhmmttZ")},JointIdentifierDesc2,{(String.IsNullOrEmpty(file.JointIdentifierDesc2) ? file.JointIdentifierDesc2 : file.JointIdentifierDesc2)}:{file.ChangeLog ?? ""}";
+						changeLog += $"{changeDate.ToString("yyyy-MM-ddThhmmttZ")},JointIdentifierDesc2,{(String.IsNullOrEmpty(file.JointIdentifierDesc2) ? file.JointIdentifierDesc2 : file.JointIdentifierDesc2)}:";
 					}
 
 					if (!string.IsNullOrEmpty(file.JointIdentifierValue3) && file.JointIdentifierValue3 != JointIdentifier3)
 					{
-						changeLog += $"{changeDate.ToString("yyyy-MM-ddThhmmttZ")},{file.JointIdentifierDesc3},{(String.IsNullOrEmpty(file.JointIdentifierBaseValue3) ? file.JointIdentifierValue3 : file.JointIdentifierBaseValue3)}:{file.ChangeLog ?? ""}";
+						changeLog += $"{changeDate.ToString("yyyy-MM-ddThhmmttZ")},{file.JointIdentifierDesc3},{(String.IsNullOrEmpty(file.JointIdentifierBaseValue3) ? file.JointIdentifierValue3 : file.JointIdentifierBaseValue3)}:";
 					}
 
 					if (!string.IsNullOrEmpty(file.JointIdentifierDesc3) && file.JointIdentifierDesc3 != JointIdentifierLabel3)
 					{
-						changeLog += $"{changeDate.ToString("yyyy-MM-ddThhmmttZ")},JointIdentifierDesc3,{(String.IsNullOrEmpty(file.JointIdentifierDesc3) ? file.JointIdentifierDesc3 : file.JointIdentifierDesc3)}:{file.ChangeLog ?? ""}";
+						changeLog += $"{changeDate.ToString("yyyy-MM-ddThhmmttZ")},JointIdentifierDesc3,{(String.IsNullOrEmpty(file.JointIdentifierDesc3) ? file.JointIdentifierDesc3 : file.JointIdentifierDesc3)}:";
 					}
+					// Kept as well when nothing changed, so a save does not drop the history.
+					changeLog += file.ChangeLog ?? "";
 
 					// Through OnDataUnLoad the view fills these args with the legend's current
 					// check states.
@@ -2240,7 +2246,8 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 		{
 			if (ts != null)
 			{
-				return ((TimeSpan)ts).ToString(@"hh\:mm");
+				// Whole hours, days included, so 25 hours reads 25:00.
+				return ((int)((TimeSpan)ts).TotalHours).ToString("00") + ((TimeSpan)ts).ToString(@"\:mm");
 			}
 			return string.Empty;
 		}
@@ -2273,15 +2280,16 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 
 		/// <summary>
 		/// True when either limit holds a value other than -273.2 or 999.9 in C, or their F
-		/// conversions. DisplayMinMaxButton shows the limits only then.
+		/// conversions, each rounded to whole degrees as the limits are read. DisplayMinMaxButton
+		/// shows the limits only then.
 		/// </summary>
 		private bool TemperatureNotSet()
 		{
-			if (PreheatMinimumTemp.HasValue && PreheatMinimumTemp.Value != -273.2M && PreheatMinimumTemp.Value != _preheatMinTempF)
+			if (PreheatMinimumTemp.HasValue && PreheatMinimumTemp.Value != Math.Round(-273.2M) && PreheatMinimumTemp.Value != _preheatMinTempF)
 			{
 				return true;
 			}
-			if (PreheatMaximumTemp.HasValue && PreheatMaximumTemp.Value != 999.9M && PreheatMaximumTemp.Value != _preheatMaxTempF)
+			if (PreheatMaximumTemp.HasValue && PreheatMaximumTemp.Value != Math.Round(999.9M) && PreheatMaximumTemp.Value != _preheatMaxTempF)
 			{
 				return true;
 			}
@@ -2543,8 +2551,6 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 					CustomEventsArgs args = new CustomEventsArgs();
 					try
 					{
-						_userSelectedFiles = new ReadInFilesDTO();
-
 						foreach (DynamicColumnDTO col in _userSelectedFiles.DynamicColumnConfig.Columns)
 						{
 							args.SensorStatus.Add(new SensorStatus { SensorChecked = col.IsSensorSelected, SensorName = col.Name });
