@@ -644,11 +644,10 @@ namespace Insight.ArcReachHeaterData.UI.Common.Helpers
         {
             await Task.Run(() =>
             {
-                var cnt = files.GroupBy(x => new { SN = x.DeviceSerial, HC = x.HeatCycleStartTime }).Count();
+                var duplicates = files.GroupBy(f => new { SN = f.DeviceSerial, HC = f.HeatCycleStartTime }).FirstOrDefault(g => g.Count() > 1);
 
-                if (cnt < files.Count)
+                if (duplicates != null)
                 {
-                    var duplicates = files.GroupBy(f => new { SN = f.DeviceSerial, HC = f.HeatCycleStartTime }).First(g => g.Count() > 1);
                     var x = duplicates.First();
                     x.UserMessage = Properties.Resources.Temperature_DuplicateHeatCycleIdMessage;
                     x.ApplicationMessage = "Duplicate HeatCycleId selected";
