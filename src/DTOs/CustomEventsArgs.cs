@@ -16,7 +16,7 @@ namespace Insight.ArcReachHeaterData.UI.DTOs
         public bool? ProcessPreheat { get; set; }
     }
 
-    public class myClass
+    public class SensorStatusLoadPublisher
     {
         public event SensorStatusLoadEventHandler SensorStatusLoad;
 

@@ -274,7 +274,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
     /// Validates an integer temperature in three stages: required, then range in the user's scale,
     /// then bounds taken from other fields. The first failure is returned.
     /// </summary>
-    public class ValidationTempRuleTempRule : System.Windows.Controls.ValidationRule
+    public class ValidationTempRule : System.Windows.Controls.ValidationRule
     {
         public ValidationMinMaxWrapper ValidationWrapper { get; set; }
 

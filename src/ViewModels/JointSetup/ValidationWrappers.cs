@@ -19,8 +19,8 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
         /// </summary>
         public string PropertyName
         {
-            get { return (string)GetPropertyValue(NameProperty); }
-            set { SetValue(NameProperty, value); }
+            get { return (string)GetPropertyValue(PropertyNameProperty); }
+            set { SetValue(PropertyNameProperty, value); }
         }
 
         public bool IsRequired
@@ -44,15 +44,15 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
         /// </summary>
         public string StartsWithInvalid
         {
-            get { return (string)GetPropertyValue(StartsWithNameProperty); }
-            set { SetValue(StartsWithNameProperty, value); }
+            get { return (string)GetPropertyValue(StartsWithInvalidProperty); }
+            set { SetValue(StartsWithInvalidProperty, value); }
         }
 
 
         #endregion "properties"
 
         #region "Property registration"
-        public static readonly DependencyProperty NameProperty =
+        public static readonly DependencyProperty PropertyNameProperty =
             DependencyProperty.Register("PropertyName",
                                         typeof(string),
                                         typeof(ValidationBaseWrapper),
@@ -70,7 +70,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
                                       typeof(ValidationBaseWrapper),
                                       new FrameworkPropertyMetadata(null));
 
-        public static readonly DependencyProperty StartsWithNameProperty =
+        public static readonly DependencyProperty StartsWithInvalidProperty =
           DependencyProperty.Register("StartsWithInvalid",
                                       typeof(string),
                                       typeof(ValidationBaseWrapper),
@@ -149,8 +149,8 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
         /// </summary>
         public int? MaxTimespanMinutes
         {
-            get { return (int?)GetPropertyValue(MaxTimeProperty); }
-            set { SetValue(MaxTimeProperty, value); }
+            get { return (int?)GetPropertyValue(MaxTimespanMinutesProperty); }
+            set { SetValue(MaxTimespanMinutesProperty, value); }
         }
 
         #region "Property Registration"
@@ -188,7 +188,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
                                         typeof(ValidationTimeSpanWrapper),
                                         new FrameworkPropertyMetadata(null));
 
-        public static readonly DependencyProperty MaxTimeProperty =
+        public static readonly DependencyProperty MaxTimespanMinutesProperty =
           DependencyProperty.Register("MaxTimespanMinutes",
                                       typeof(int?),
                                       typeof(ValidationTimeSpanWrapper),
@@ -226,14 +226,14 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
         /// </summary>
         public decimal? MaxThanField
         {
-            get { return (decimal?)GetPropertyValue(GreaterThanProperty); }
-            set { SetValue(GreaterThanProperty, value); }
+            get { return (decimal?)GetPropertyValue(MaxThanFieldProperty); }
+            set { SetValue(MaxThanFieldProperty, value); }
         }
 
         public decimal? MinThanField
         {
-            get { return (decimal?)GetPropertyValue(LessThanProperty); }
-            set { SetValue(LessThanProperty, value); }
+            get { return (decimal?)GetPropertyValue(MinThanFieldProperty); }
+            set { SetValue(MinThanFieldProperty, value); }
         }
 
         /// <summary>
@@ -241,14 +241,14 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
         /// </summary>
         public string EvalPropertyNameMax
         {
-            get { return (string)base.GetPropertyValue(EvalNamePropertyMax); }
-            set { SetValue(EvalNamePropertyMax, value); }
+            get { return (string)base.GetPropertyValue(EvalPropertyNameMaxProperty); }
+            set { SetValue(EvalPropertyNameMaxProperty, value); }
         }
 
         public string EvalPropertyNameMin
         {
-            get { return (string)base.GetPropertyValue(EvalNamePropertyMin); }
-            set { SetValue(EvalNamePropertyMin, value); }
+            get { return (string)base.GetPropertyValue(EvalPropertyNameMinProperty); }
+            set { SetValue(EvalPropertyNameMinProperty, value); }
         }
 
         #region "Property Registration"
@@ -264,25 +264,25 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
                                         typeof(ValidationMinMaxWrapper),
                                         new FrameworkPropertyMetadata(null));
 
-        public static readonly DependencyProperty GreaterThanProperty =
+        public static readonly DependencyProperty MaxThanFieldProperty =
            DependencyProperty.Register("MaxThanField",
                                        typeof(decimal?),
                                        typeof(ValidationMinMaxWrapper),
                                        new FrameworkPropertyMetadata(null));
 
-        public static readonly DependencyProperty LessThanProperty =
+        public static readonly DependencyProperty MinThanFieldProperty =
            DependencyProperty.Register("MinThanField",
                                        typeof(decimal?),
                                        typeof(ValidationMinMaxWrapper),
                                        new FrameworkPropertyMetadata(null));
 
-        public static readonly DependencyProperty EvalNamePropertyMax =
+        public static readonly DependencyProperty EvalPropertyNameMaxProperty =
          DependencyProperty.Register("EvalPropertyNameMax",
                                      typeof(string),
                                      typeof(ValidationBaseWrapper),
                                      new FrameworkPropertyMetadata(null));
 
-        public static readonly DependencyProperty EvalNamePropertyMin =
+        public static readonly DependencyProperty EvalPropertyNameMinProperty =
       DependencyProperty.Register("EvalPropertyNameMin",
                                   typeof(string),
                                   typeof(ValidationBaseWrapper),
