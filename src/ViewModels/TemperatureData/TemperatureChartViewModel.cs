@@ -258,7 +258,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 		{
 			get
 			{
-				return TemperatureHelpers.ConvertTemperature(-273.2M, "C", "F", 0);
+				return TemperatureHelpers.ConvertTemperature(_preheatMinTempC, "C", "F", 0);
 			}
 		}
 
@@ -281,7 +281,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 		{
 			get
 			{
-				return TemperatureHelpers.ConvertTemperature(999.9M, "C", "F", 0);
+				return TemperatureHelpers.ConvertTemperature(_preheatMaxTempC, "C", "F", 0);
 			}
 		}
 
@@ -747,7 +747,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 		{
 			get
 			{
-				return HasPreheatSetPoint && TemperatureNotSet();
+				return HasPreheatSetPoint && TemperatureIsSet();
 			}
 		}
 
@@ -1018,7 +1018,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 							var sensorNumber = row.SensorLabel?.TrimStart('T', 'C').Trim();
 							if (sensorNumber?.Length == 1)
 							{
-								sensorNumber = sensorNumber.ToString().PadLeft(2, '0');
+								sensorNumber = sensorNumber.PadLeft(2, '0');
 							}
 							row.SensorLabel = _labelPrefix + sensorNumber;
 						}
@@ -1241,7 +1241,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 				{
 					AppContext.ShowErrorMessage(message);
 				}
-				ApplicationLogger<TemperatureChartViewModel>.Error($"{exceptionType} {"No data in file"}");
+				ApplicationLogger<TemperatureChartViewModel>.Error($"{exceptionType} No data in file");
 			}
 		}
 
@@ -1330,7 +1330,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 				{
 					String mergeErrorMessage = "Can't add a new file to an existing merged file -- create a new merged file using the original data files";
 					AppContext.ShowErrorMessage(mergeErrorMessage);
-					ApplicationLogger<TemperatureChartViewModel>.Error($"{mergeErrorMessage}");
+					ApplicationLogger<TemperatureChartViewModel>.Error(mergeErrorMessage);
 					await ClearData(false);
 					await ReadFile(_lastReadInFiles);
 					// The caller keeps this list as the set to fall back to, so it now names the
@@ -1352,7 +1352,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 				// The start time comes from the first record, read as UTC and shown in local time.
 				var dataDeviceDto = file.DeviceData.First();
 
-				// Every file starts as NotChecked; ValidateFiles sets its final status later.
+				// Every file starts as NotChecked; ValidateFile sets its final status later.
 				file.Status = FileVerificationStates.NotChecked;
 
 				// When a file holds several records of one body kind, the last one wins.
@@ -1568,15 +1568,15 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 			if (filesWithError.Count() > 0)
 			{
 				AppContext.ShowErrorMessage(filesWithError.First().UserMessage);
-				ApplicationLogger<TemperatureChartViewModel>.Error($"{filesWithError.First().ApplicationMessage}");
+				ApplicationLogger<TemperatureChartViewModel>.Error(filesWithError.First().ApplicationMessage);
 			}
 			bool isMerging = _userSelectedFiles.FilesReadIn.Count() > 1;
 
 			foreach (SelectedFilesDTO dto in _userSelectedFiles.FilesReadIn)
 			{
 				// The returned state is not used here. The outcome is read from dto.Status, so
-				// every exit of ValidateFiles has to set it.
-				await ValidateFiles(dto, isMerging);
+				// every exit of ValidateFile has to set it.
+				await ValidateFile(dto, isMerging);
 			}
 			// Any Invalidated file makes the whole set Invalidated, and all Validated gives
 			// Validated. Anything else, CorruptFile included, is reported as NotChecked.
@@ -1587,7 +1587,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 			return _userSelectedFiles.FilesReadIn.All(fd => fd.Status == FileVerificationStates.Validated) ? FileVerificationStates.Validated : FileVerificationStates.NotChecked;
 		}
 
-		private async Task<FileVerificationStates> ValidateFiles(SelectedFilesDTO dto, bool isMergingFile = false)
+		private async Task<FileVerificationStates> ValidateFile(SelectedFilesDTO dto, bool isMergingFile = false)
 		{
 			// Starts as Invalidated, so an exit that does not assign a state reports failure.
 			FileVerificationStates state = FileVerificationStates.Invalidated;
@@ -1603,7 +1603,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 				if (body1 == null && body2 == null)
 				{
 					AppContext.ShowErrorMessage(Properties.Resources.Temperature_CorruptFileMessage);
-					ApplicationLogger<TemperatureChartViewModel>.Error($"{file} {"No header data in file"}");
+					ApplicationLogger<TemperatureChartViewModel>.Error($"{file} No header data in file");
 					dto.Status = FileVerificationStates.CorruptFile;
 					dto.ErrorCode = "300";
 					return FileVerificationStates.CorruptFile;
@@ -1622,7 +1622,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 				if (tabularDataPeriod.ColumnDefs == null || tabularDataPeriod.ColumnDefs.Count() < 2)
 				{
 					AppContext.ShowErrorMessage(Properties.Resources.Temperature_CorruptFileMessage);
-					ApplicationLogger<TemperatureChartViewModel>.Error($"{file}{@"' ColumnDefs' do not include at least 2 columns of data"}");
+					ApplicationLogger<TemperatureChartViewModel>.Error($"{file}' ColumnDefs' do not include at least 2 columns of data");
 					dto.Status = FileVerificationStates.CorruptFile;
 					dto.ErrorCode = "301";
 					return FileVerificationStates.CorruptFile;
@@ -1630,7 +1630,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 				if (!tabularDataPeriod.ColumnDefs.Any() || tabularDataPeriod.ColumnDefs.FirstOrDefault()?.Type != "TimeOffset")
 				{
 					AppContext.ShowErrorMessage(Properties.Resources.Temperature_CorruptFileMessage);
-					ApplicationLogger<TemperatureChartViewModel>.Error($"{file} First {"'ColumnDefs' is not TimeOffset"}");
+					ApplicationLogger<TemperatureChartViewModel>.Error($"{file} First 'ColumnDefs' is not TimeOffset");
 					dto.Status = FileVerificationStates.CorruptFile;
 					dto.ErrorCode = "302";
 					return FileVerificationStates.CorruptFile;
@@ -1640,7 +1640,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 				if (tabularDataPeriod.ColumnDefs.Where(x => x.Type == "Temp").Count() != tabularDataPeriod.ColumnDefs.Count() - 1)
 				{
 					AppContext.ShowErrorMessage(Properties.Resources.Temperature_CorruptFileMessage);
-					ApplicationLogger<TemperatureChartViewModel>.Error($"{file}{@"' ColumnDefs' does not include 1 TimeOffset and the rest Temp Type values"}");
+					ApplicationLogger<TemperatureChartViewModel>.Error($"{file}' ColumnDefs' does not include 1 TimeOffset and the rest Temp Type values");
 					dto.Status = FileVerificationStates.CorruptFile;
 					dto.ErrorCode = "303";
 					return FileVerificationStates.CorruptFile;
@@ -1648,7 +1648,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 				if (tabularDataPeriod.Value == null || !tabularDataPeriod.Value.Any())
 				{
 					AppContext.ShowErrorMessage(Properties.Resources.Temperature_NoDataInFile);
-					ApplicationLogger<TemperatureChartViewModel>.Error($"{file}{@"' Value' does not include any readings"}");
+					ApplicationLogger<TemperatureChartViewModel>.Error($"{file}' Value' does not include any readings");
 					dto.Status = FileVerificationStates.CorruptFile;
 					dto.ErrorCode = "304";
 					return FileVerificationStates.CorruptFile;
@@ -1656,7 +1656,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 				if (tabularDataPeriod.Value.Count() == 1)
 				{
 					AppContext.ShowErrorMessage(Properties.Resources.Temperature_OneDataPointInFile);
-					ApplicationLogger<TemperatureChartViewModel>.Error($"{file}{@"' Value' only has one readings"}");
+					ApplicationLogger<TemperatureChartViewModel>.Error($"{file}' Value' only has one readings");
 					// Only a notice: the file still goes through the hash and service checks below.
 					dto.ErrorCode = "301";
 				}
@@ -1664,7 +1664,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 			else
 			{
 				AppContext.ShowErrorMessage(Properties.Resources.Temperature_CorruptFileMessage);
-				ApplicationLogger<TemperatureChartViewModel>.Error($"{file}{@"' TraceDataBody_v1' is not found in file"}");
+				ApplicationLogger<TemperatureChartViewModel>.Error($"{file}' TraceDataBody_v1' is not found in file");
 				dto.Status = FileVerificationStates.CorruptFile;
 				dto.ErrorCode = "305";
 				return FileVerificationStates.CorruptFile;
@@ -1672,7 +1672,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 			if (string.IsNullOrWhiteSpace(dto.Hash) || string.IsNullOrWhiteSpace(dto.EncryptedHash))
 			{
 				AppContext.ShowMessageBox(Properties.Resources.Temperature_InvalidFileMessage);
-				ApplicationLogger<TemperatureChartViewModel>.Error($"{file}{@" Hash or encrypted hash value not set in file"}");
+				ApplicationLogger<TemperatureChartViewModel>.Error($"{file} Hash or encrypted hash value not set in file");
 				dto.Status = FileVerificationStates.CorruptFile;
 				dto.ErrorCode = "306";
 				return FileVerificationStates.Invalidated;
@@ -1725,7 +1725,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 			else
 			{
 				AppContext.ShowMessageBox(Properties.Resources.Temperature_InvalidFileMessage);
-				ApplicationLogger<TemperatureChartViewModel>.Error($"{file} {@"Data does not match the hashed value"}");
+				ApplicationLogger<TemperatureChartViewModel>.Error($"{file} Data does not match the hashed value");
 				dto.Status = FileVerificationStates.Invalidated;
 				dto.ErrorCode = "402";
 				return FileVerificationStates.Invalidated;
@@ -1823,12 +1823,12 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 		{
 			DateTime changeDate = DateTime.Now.ToLocalTime();
 			string changeLog = "";
-			// isFirstFile turns true after the first file, so only the first read-in file
+			// firstFileDone turns true after the first file, so only the first read-in file
 			// contributes change log entries and receives the legend state.
-			bool isFirstFile = false;
+			bool firstFileDone = false;
 			foreach (SelectedFilesDTO file in _userSelectedFiles.FilesReadIn)
 			{
-				if (!isFirstFile)
+				if (!firstFileDone)
 				{
 					if (!string.IsNullOrEmpty(file.JointIdentifierValue1) && file.JointIdentifierValue1 != JointIdentifier1)
 					{
@@ -1885,7 +1885,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 					}
 					file.DynamicColumnConfig = DynamicColumnConfig;
 
-					isFirstFile = true;
+					firstFileDone = true;
 				}
 			}
 
@@ -2160,7 +2160,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 				// The first column's Header heads the reading-time column.
 				csvFile.Append(DynamicColumnConfig.Columns.Select(x => x.Header).FirstOrDefault().ToCSV());
 
-				for (int columnCount = 0; columnCount <= 12; columnCount++)
+				for (int columnIndex = 0; columnIndex <= 12; columnIndex++)
 				{
 					// Example: a config holding TC01 and TC03 gives a header row of time, label1
 					// (°C) and label3 (°C), and every data row carries only those two values.
@@ -2168,7 +2168,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 					if (dynamicColumn != null)
 					{
 						csvFile.Append(",");
-						currentTCNumbers[columnCount] = true;
+						currentTCNumbers[columnIndex] = true;
 						csvFile.Append(string.Format("{0} ({1}{2})", dynamicColumn.Label, "°", this.TemperatureScale).ToCSV());
 					}
 					index++;
@@ -2232,14 +2232,14 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 			return csvFile.ToString();
 		}
 
-		private void CsvAddLineJoints(StringBuilder csvFile, string label, string value1)
+		private void CsvAddLineJoints(StringBuilder csvFile, string label, string value)
 		{
-			csvFile.AppendLine(label.ToCSV() + "," + value1.ToCSVSpecial());
+			csvFile.AppendLine(label.ToCSV() + "," + value.ToCSVSpecial());
 		}
 
-		private void CsvAddLine(StringBuilder csvFile, string label, string value1)
+		private void CsvAddLine(StringBuilder csvFile, string label, string value)
 		{
-			csvFile.AppendLine(label.ToCSV() + "," + value1.ToCSV());
+			csvFile.AppendLine(label.ToCSV() + "," + value.ToCSV());
 		}
 
 		private string CreateHoldTimeString(TimeSpan? ts)
@@ -2247,7 +2247,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 			if (ts != null)
 			{
 				// Whole hours, days included, so 25 hours reads 25:00.
-				return ((int)((TimeSpan)ts).TotalHours).ToString("00") + ((TimeSpan)ts).ToString(@"\:mm");
+				return ((int)ts.Value.TotalHours).ToString("00") + ts.Value.ToString(@"\:mm");
 			}
 			return string.Empty;
 		}
@@ -2283,13 +2283,13 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 		/// conversions, each rounded to whole degrees as the limits are read. DisplayMinMaxButton
 		/// shows the limits only then.
 		/// </summary>
-		private bool TemperatureNotSet()
+		private bool TemperatureIsSet()
 		{
-			if (PreheatMinimumTemp.HasValue && PreheatMinimumTemp.Value != Math.Round(-273.2M) && PreheatMinimumTemp.Value != _preheatMinTempF)
+			if (PreheatMinimumTemp.HasValue && PreheatMinimumTemp.Value != Math.Round(_preheatMinTempC) && PreheatMinimumTemp.Value != _preheatMinTempF)
 			{
 				return true;
 			}
-			if (PreheatMaximumTemp.HasValue && PreheatMaximumTemp.Value != Math.Round(999.9M) && PreheatMaximumTemp.Value != _preheatMaxTempF)
+			if (PreheatMaximumTemp.HasValue && PreheatMaximumTemp.Value != Math.Round(_preheatMaxTempC) && PreheatMaximumTemp.Value != _preheatMaxTempF)
 			{
 				return true;
 			}
@@ -2482,10 +2482,10 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 			}
 		}
 
-		private void ShowAutoCloseMessageBox(string message, string caption, int elaspedTime)
+		private void ShowAutoCloseMessageBox(string message, string caption, int milliseconds)
 		{
 			AutoCloseMessageBoxViewModel messageModel = new AutoCloseMessageBoxViewModel(message, caption);
-			AutoCloseMessageBox messageDialog = new AutoCloseMessageBox(elaspedTime);
+			AutoCloseMessageBox messageDialog = new AutoCloseMessageBox(milliseconds);
 
 			messageDialog.DataContext = messageModel;
 			messageDialog.Owner = Application.Current.MainWindow;
@@ -2503,18 +2503,18 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 			TCConfigureDialogViewModel dialogModel = new TCConfigureDialogViewModel();
 			DynamicColumnConfig.Columns.ForEach(x =>
 			{
-				String newTemprature = x.DataField.TrimStart('T', 'C').Trim();
-				if (newTemprature.Length == 1)
+				String sensorNumber = x.DataField.TrimStart('T', 'C').Trim();
+				if (sensorNumber.Length == 1)
 				{
-					newTemprature = newTemprature.ToString().PadLeft(2, '0');
+					sensorNumber = sensorNumber.PadLeft(2, '0');
 				}
-				if (newTemprature == "ReadingTime")
+				if (sensorNumber == "ReadingTime")
 				{
-					x.DataField = newTemprature ?? "";
+					x.DataField = sensorNumber ?? "";
 				}
 				else
 				{
-					x.DataField = _labelPrefix + newTemprature;
+					x.DataField = _labelPrefix + sensorNumber;
 				}
 			});
 
@@ -2812,11 +2812,11 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.TemperatureData
 				List<SensorStatus> statusList = new List<SensorStatus>();
 				if (this.DynamicColumnConfig != null && DynamicColumnConfig.Columns != null)
 				{
-					foreach (DynamicColumnDTO control in DynamicColumnConfig.Columns)
+					foreach (DynamicColumnDTO column in DynamicColumnConfig.Columns)
 					{
-						if (control.Name != "")
+						if (column.Name != "")
 						{
-							statusList.Add(new SensorStatus { SensorChecked = control.IsSensorSelected, SensorName = control.Name });
+							statusList.Add(new SensorStatus { SensorChecked = column.IsSensorSelected, SensorName = column.Name });
 						}
 					}
 					args.SensorStatus = statusList;
