@@ -446,7 +446,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
             }
 
             //bakeout setting
-            int holdTemperature = Convert.ToInt32(headerData.Bakeout_EndTemp?.Value);
+            int endTemperature = Convert.ToInt32(headerData.Bakeout_EndTemp?.Value);
             // Used only in the all-zero test below, in the file's own scale. These values are
             // converted when the properties are filled.
             int soakTemperature = Convert.ToInt32(headerData.Bakeout_SoakTemp?.Value);
@@ -464,12 +464,12 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
                 }
             }
 
-            int temperatureRateRaw = Convert.ToInt32(TemperatureHelpers.ConvertTemperatureRate(headerData.Bakeout_RampDownRate?.Value, headerData.Bakeout_RampDownRate?.Unit, TemperatureScale, 0));
+            int rampDownRate = Convert.ToInt32(TemperatureHelpers.ConvertTemperatureRate(headerData.Bakeout_RampDownRate?.Value, headerData.Bakeout_RampDownRate?.Unit, TemperatureScale, 0));
 
-            if (holdTemperature == 0 &&
+            if (endTemperature == 0 &&
                 soakTemperature == 0 &&
                 soakTimeRaw == 0 &&
-                temperatureRateRaw == 0)
+                rampDownRate == 0)
             {
                 // This method only ever switches bakeout off, and only when all four bakeout
                 // values of the file are zero. It relies on OnLoaded or ClearData having switched
@@ -594,7 +594,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
         {
             if (IsValid())
             {
-                var data = PopulateNFSDataObject();
+                var data = PopulateNFCDataObject();
                 // Validation runs first, so nothing is written to a tag for an invalid setup.
                 byte[] deviceDataByteArray = data.ToByteArray();
 
@@ -1023,7 +1023,7 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
             return 0;
         }
 
-        private Configuration PopulateNFSDataObject()
+        private Configuration PopulateNFCDataObject()
         {
             Configuration nfcConfiguration = new Configuration()
             {

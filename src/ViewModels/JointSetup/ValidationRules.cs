@@ -192,14 +192,14 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
                 {
                     if (ValidationWrapper.MaxTimespanMinutes != null)
                     {
-                        int? valuesMin = null;
-                        // Empty text leaves valuesMin null. Reading its Value below then throws,
+                        int? enteredValue = null;
+                        // Empty text leaves enteredValue null. Reading its Value below then throws,
                         // and the catch lets the value pass. Text that is not a number fails.
-                        if (((string)value).Length > 0) { valuesMin = int.Parse((string)value); }
+                        if (((string)value).Length > 0) { enteredValue = int.Parse((string)value); }
 
                         // MaxTimespanMinutes is in minutes, so 720 gives a 12-hour limit. The
-                        // message reports totalMin.TotalHours, so a limit of 90 is shown as 1.5.
-                        var totalMin = new TimeSpan(0, ValidationWrapper.MaxTimespanMinutes.Value, 0);
+                        // message reports maxTimeSpan.TotalHours, so a limit of 90 is shown as 1.5.
+                        var maxTimeSpan = new TimeSpan(0, ValidationWrapper.MaxTimespanMinutes.Value, 0);
 
 
                         if (ValidationWrapper != null && value != null)
@@ -210,19 +210,16 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
                                 // holds the hours already entered.
                                 if (ValidationWrapper.IsHour == null || !ValidationWrapper.IsHour.Value)
                                 { 
-                                int? hours = ValidationWrapper.Hour.Value;
-                                int? mins = valuesMin;
-
                                 // TimeSpan carries extra minutes into hours, so minutes above 59
                                 // are counted in full. With Hour 11, 75 minutes gives 735 minutes,
                                 // which fails against a 720-minute limit.
-                                var timeSpanNow = new TimeSpan(hours.Value, mins.Value, 0);
-                                if (timeSpanNow.TotalMinutes > totalMin.TotalMinutes)
+                                var timeSpanNow = new TimeSpan(ValidationWrapper.Hour.Value, enteredValue.Value, 0);
+                                if (timeSpanNow.TotalMinutes > maxTimeSpan.TotalMinutes)
                                 {
                                     return new System.Windows.Controls.ValidationResult(false,
                                  string.Format(
                                     Insight.ArcReachHeaterData.UI.Properties.Resources.Validation_timespan,
-                                    ValidationWrapper.PropertyName, totalMin.TotalHours)
+                                    ValidationWrapper.PropertyName, maxTimeSpan.TotalHours)
                                   );
                                 }
                             }
@@ -238,15 +235,13 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
                                 // 30, 12 hours gives 750 minutes and fails, while 11 passes.
                                 if (ValidationWrapper.IsHour != null && ValidationWrapper.IsHour.Value)
                                 {
-                                    int? hours = valuesMin;
-                                    int? mins = ValidationWrapper.Minute;
-                                    var currTs = new TimeSpan(hours.Value, mins.Value, 0);
-                                    if (currTs.TotalMinutes > totalMin.TotalMinutes)
+                                    var currTs = new TimeSpan(enteredValue.Value, ValidationWrapper.Minute.Value, 0);
+                                    if (currTs.TotalMinutes > maxTimeSpan.TotalMinutes)
                                     {
                                         return new System.Windows.Controls.ValidationResult(false,
                                      string.Format(
                                         Insight.ArcReachHeaterData.UI.Properties.Resources.Validation_timespan,
-                                        ValidationWrapper.PropertyName, totalMin.TotalHours)
+                                        ValidationWrapper.PropertyName, maxTimeSpan.TotalHours)
                                       );
                                     }
                                 }
