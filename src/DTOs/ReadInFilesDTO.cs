@@ -72,10 +72,10 @@ namespace Insight.ArcReachHeaterData.UI.DTOs
                     .Select(f => f.JointIdentifierValue1).Distinct());
 
                 //different files could have had different values for the  JointIdentifierBaseValue1 field. Get those.
-                var bothArePopulated = string.Join(", ", FilesReadIn.Where(f => !string.IsNullOrEmpty(f.JointIdentifierBaseValue1))
+                var baseValues = string.Join(", ", FilesReadIn.Where(f => !string.IsNullOrEmpty(f.JointIdentifierBaseValue1))
                     .Select(f => f.JointIdentifierBaseValue1).Distinct());
                 //if not empty, use it instead
-                return !string.IsNullOrEmpty(bothArePopulated) ? bothArePopulated : differentValues;
+                return !string.IsNullOrEmpty(baseValues) ? baseValues : differentValues;
             }
         }
 
@@ -87,10 +87,10 @@ namespace Insight.ArcReachHeaterData.UI.DTOs
                     .Select(f => f.JointIdentifierValue2).Distinct());
                 
                 //different files could have had different values for the  JointIdentifierBaseValue2 field. Get those.
-                var bothArePopulated = string.Join(", ", FilesReadIn.Where(f => !string.IsNullOrEmpty(f.JointIdentifierBaseValue2))
+                var baseValues = string.Join(", ", FilesReadIn.Where(f => !string.IsNullOrEmpty(f.JointIdentifierBaseValue2))
                     .Select(f => f.JointIdentifierBaseValue2).Distinct());
                 //if not empty, use it instead
-                return !string.IsNullOrEmpty(bothArePopulated) ? bothArePopulated : differentValues;
+                return !string.IsNullOrEmpty(baseValues) ? baseValues : differentValues;
             }
         }
 
@@ -102,10 +102,10 @@ namespace Insight.ArcReachHeaterData.UI.DTOs
                     .Select(f => f.JointIdentifierValue3).Distinct());
                 
                 //different files could have had different values for the  JointIdentifierBaseValue3 field. Get those.
-                var bothArePopulated = string.Join(", ", FilesReadIn.Where(f => !string.IsNullOrEmpty(f.JointIdentifierBaseValue3))
+                var baseValues = string.Join(", ", FilesReadIn.Where(f => !string.IsNullOrEmpty(f.JointIdentifierBaseValue3))
                     .Select(f => f.JointIdentifierBaseValue3).Distinct());
                 //if not empty, use it instead
-                return !string.IsNullOrEmpty(bothArePopulated) ? bothArePopulated : differentValues;
+                return !string.IsNullOrEmpty(baseValues) ? baseValues : differentValues;
             }
         }
 
@@ -114,7 +114,7 @@ namespace Insight.ArcReachHeaterData.UI.DTOs
         {
             get
             {
-                return MergeTemperateData();
+                return MergeTemperatureData();
             }
         }
 
@@ -122,7 +122,7 @@ namespace Insight.ArcReachHeaterData.UI.DTOs
         /// A file goes into file1Data if any row has a TC01-TC06 value and into file2Data if any
         /// row has a TC07-TC12 value, so a file with both halves lands in both lists.
         /// </summary>
-        private ObservableCollection<TemperatureDataDataViewDTO> MergeTemperateData()
+        private ObservableCollection<TemperatureDataDataViewDTO> MergeTemperatureData()
         {
             var viewResults = new List<TemperatureDataDataViewDTO>();
             
@@ -362,10 +362,8 @@ namespace Insight.ArcReachHeaterData.UI.DTOs
             else
             {
 
-                string differentValues = string.Join(", ", FilesReadIn.Where(f => !string.IsNullOrEmpty(f.DeviceSerial))
+                serial = string.Join(", ", FilesReadIn.Where(f => !string.IsNullOrEmpty(f.DeviceSerial))
                    .Select(f => f.DeviceSerial).Distinct());
-
-                serial = differentValues;
 
             }
 

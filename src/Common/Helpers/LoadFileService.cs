@@ -24,16 +24,15 @@ namespace Insight.ArcReachHeaterData.UI.Common.Helpers
         {
             var files = await ReadInFiles(filePaths, temperatureScale);
             var deviceFirstDataIndex = new Dictionary<string, int>();
-            var readInFiles = new ReadInFilesDTO();
 
             var index = 0;
-            int totalCuolmns = 1;
+            int totalColumns = 1;
             int columnIndex = 1;
 
             foreach (var file in files)
             {
                 var serial = file.DeviceSerial;
-                var readings = file.TraceData?.TraceData?.FirstOrDefault()?.TabularDataPeriod.ColumnDefs;
+                var columnDefs = file.TraceData?.TraceData?.FirstOrDefault()?.TabularDataPeriod.ColumnDefs;
 
                 if (deviceFirstDataIndex.TryGetValue(file.DeviceSerial, out index))
                 {
@@ -41,8 +40,8 @@ namespace Insight.ArcReachHeaterData.UI.Common.Helpers
                 }
                 else
                 {
-                    deviceFirstDataIndex.Add(file.DeviceSerial, totalCuolmns);
-                    columnIndex = totalCuolmns;
+                    deviceFirstDataIndex.Add(file.DeviceSerial, totalColumns);
+                    columnIndex = totalColumns;
                 }
 
                 DynamicColumnConfigDTO dynamicColumnConfig = null;
@@ -54,10 +53,10 @@ namespace Insight.ArcReachHeaterData.UI.Common.Helpers
                 {
                     // Columns are built only when the file has no saved config; a saved config is
                     // reused unchanged.
-                    dynamicColumnConfig = await CreateDisplayColumns(file.HeatCycleStartTime, columnIndex, readings, temperatureScale);
+                    dynamicColumnConfig = await CreateDisplayColumns(file.HeatCycleStartTime, columnIndex, columnDefs, temperatureScale);
                 }
 
-                totalCuolmns = 7;
+                totalColumns = 7;
                 var temperatureData = await LoadTemperatureData(file.TraceData, file.HeatCycleStartTime.Value, columnIndex, dynamicColumnConfig, file.PreheatMaximumTemp, file.PreheatMinimumTemp, temperatureScale, serial);
 
                 file.ChartTemperatureData = temperatureData.ChartTemperaturesData;
@@ -173,7 +172,6 @@ namespace Insight.ArcReachHeaterData.UI.Common.Helpers
             {
                 try
                 {
-                    string fileName = string.Empty;
                     var devices = new List<DeviceDTO>();
                     bool isMergedFile = false;
                     string json = File.ReadAllText(fileDTO.FileName);
@@ -337,8 +335,6 @@ namespace Insight.ArcReachHeaterData.UI.Common.Helpers
                     }
                 }
 
-                tempData.ChartTemperaturesData.Select(f => f.SensorName).Distinct();
-                var item = tempData.ChartTemperaturesData.OrderBy(f => f.ReadingTime).FirstOrDefault();
 
 
                 //add the last reading to extend the chart line to the end.
@@ -382,7 +378,7 @@ namespace Insight.ArcReachHeaterData.UI.Common.Helpers
         /// The label is the prefix plus a two-digit index, so "TC" and 3 give "TC03". A null index
         /// leaves just the prefix, such as "Preheat Max".
         /// </summary>
-        private async Task<TemperatureDataChartViewDTO> LoadChartTemperatureDataSingle(int? readingValue, DateTime readingTime, int? indexer, decimal leadoffTemp, DynamicColumnConfigDTO DynamicColumnConfig, double interval, string labelPrefix, string serialNumber)
+        private async Task<TemperatureDataChartViewDTO> LoadChartTemperatureDataSingle(int? readingValue, DateTime readingTime, int? indexer, decimal leadoffTemp, DynamicColumnConfigDTO dynamicColumnConfig, double interval, string labelPrefix, string serialNumber)
         {
             TemperatureDataChartViewDTO returnValue = null;
             await Task.Run(() =>
@@ -396,10 +392,10 @@ namespace Insight.ArcReachHeaterData.UI.Common.Helpers
                     sensorName = labelPrefix + indexer.ToString().PadLeft(2, '0');
                 }
 
-                if (DynamicColumnConfig != null)
+                if (dynamicColumnConfig != null)
                 {
-                    var extensionConfig = DynamicColumnConfig.Columns.Where(f => f.Index == indexer).FirstOrDefault();
-                    if (extensionConfig != null)
+                    var sensorColumn = dynamicColumnConfig.Columns.Where(f => f.Index == indexer).FirstOrDefault();
+                    if (sensorColumn != null)
                     {
                         label = labelPrefix + indexer.ToString().PadLeft(2, '0');
                         sensorName = labelPrefix + indexer.ToString().PadLeft(2, '0');
@@ -407,7 +403,7 @@ namespace Insight.ArcReachHeaterData.UI.Common.Helpers
                 }
 
                 // A null reading stays null, because a lifted comparison with null is false.
-                if (readingValue <= (int)Math.Round((decimal)leadoffTemp))
+                if (readingValue <= (int)Math.Round(leadoffTemp))
                 {
                     readingValue = null;
                 }
@@ -451,15 +447,15 @@ namespace Insight.ArcReachHeaterData.UI.Common.Helpers
 
                         if (tcColumns != null)
                         {
-                            var tcName = tcColumns.Columns.Where(f => f.Index == indexer).FirstOrDefault();
+                            var tcColumn = tcColumns.Columns.Where(f => f.Index == indexer).FirstOrDefault();
 
-                            if (tcName != null)
+                            if (tcColumn != null)
                             {
                                 label = labelPrefix + indexer.ToString().PadLeft(2, '0');
                             }
                         }
 
-                        if (readingValue <= (int)Math.Round((decimal)leadoffTemp))
+                        if (readingValue <= (int)Math.Round(leadoffTemp))
                         {
                             readingValue = null;
                         }
@@ -532,33 +528,33 @@ namespace Insight.ArcReachHeaterData.UI.Common.Helpers
         /// Adds a ReadingTime column labelled with the local standard-time abbreviation in the UI
         /// culture, followed by one column per thermocouple.
         /// </summary>
-        private async Task<DynamicColumnConfigDTO> CreateDisplayColumns(DateTime? readingTime, int columnIndex, List<DeviceTabularDataPeriodColumnDefDTO> readingData, string temperatureScale, string labelPrefix = "TC")
+        private async Task<DynamicColumnConfigDTO> CreateDisplayColumns(DateTime? readingTime, int columnIndex, List<DeviceTabularDataPeriodColumnDefDTO> columnDefs, string temperatureScale, string labelPrefix = "TC")
         {
             var tempData = new TemperatureDataDataViewDTO();
             // If no abbreviation is found, the concatenation treats null as empty and the label
             // reads "(...) ()".
             var timezone = TZNames.GetAbbreviationsForTimeZone(TimeZoneInfo.Local.Id, System.Threading.Thread.CurrentThread.CurrentUICulture.ToString())?.Standard;
 
-            var DynamicColumnConfig = new DynamicColumnConfigDTO { Columns = new List<DynamicColumnDTO>() };
+            var dynamicColumnConfig = new DynamicColumnConfigDTO { Columns = new List<DynamicColumnDTO>() };
 
             await Task.Run(() =>
             {
                 // Both i and columnIndex advance together, so each column's Index equals its own
                 // number. Three column defs starting at column 1 give TC01 and TC02.
-                var maxIndex = (readingData?.Count() ?? 0) + columnIndex - 1;
-                DynamicColumnConfig.Columns.Add(new DynamicColumnDTO { DataField = "ReadingTime", Width = 175, CustomLabel = Properties.Resources.Temperature_Time + " (" + timezone + ")", TemperatureScale = temperatureScale, IsSensorSelected = true });
+                var maxIndex = (columnDefs?.Count() ?? 0) + columnIndex - 1;
+                dynamicColumnConfig.Columns.Add(new DynamicColumnDTO { DataField = "ReadingTime", Width = 175, CustomLabel = Properties.Resources.Temperature_Time + " (" + timezone + ")", TemperatureScale = temperatureScale, IsSensorSelected = true });
 
                 // Every column of the device keeps the device's first column as its parent.
                 var parentId = columnIndex;
                 for (int i = columnIndex; i < maxIndex; i++)
                 {
                     var dataField = labelPrefix + i.ToString().PadLeft(2, '0');
-                    DynamicColumnConfig.Columns.Add(new DynamicColumnDTO { DataField = dataField ?? "", Width = 100, Converter = "DecimalToStringConverter", ParentId = parentId, Index = columnIndex, Name = dataField ?? "", CustomLabel = string.Empty, TemperatureScale = temperatureScale, IsSensorSelected = true });
+                    dynamicColumnConfig.Columns.Add(new DynamicColumnDTO { DataField = dataField ?? "", Width = 100, Converter = "DecimalToStringConverter", ParentId = parentId, Index = columnIndex, Name = dataField ?? "", CustomLabel = string.Empty, TemperatureScale = temperatureScale, IsSensorSelected = true });
                     columnIndex++;
                 }
             });
 
-            return DynamicColumnConfig;
+            return dynamicColumnConfig;
         }
 
         /// <summary>
@@ -624,14 +620,11 @@ namespace Insight.ArcReachHeaterData.UI.Common.Helpers
   
                 // Setpoint, minimum and maximum are converted into the user's scale here, so the
                 // 1800 and -200 limits in LoadTemperatureData apply in that scale.
-                var preheatBase = TemperatureHelpers.ConvertDecimalToInt(TemperatureHelpers.ConvertTemperature(body.CommandTempTarget?.Value, body.CommandTempTarget?.Unit, temperatureScale, 2));
-                file.PreheatSetPoint = preheatBase;
+                file.PreheatSetPoint = TemperatureHelpers.ConvertDecimalToInt(TemperatureHelpers.ConvertTemperature(body.CommandTempTarget?.Value, body.CommandTempTarget?.Unit, temperatureScale, 2));
 
-                var preheatMin = TemperatureHelpers.ConvertDecimalToInt(TemperatureHelpers.ConvertTemperature(body.CommandTempMin?.Value, body.CommandTempMin?.Unit, temperatureScale, 2));
-                file.PreheatMinimumTemp = preheatMin;
+                file.PreheatMinimumTemp = TemperatureHelpers.ConvertDecimalToInt(TemperatureHelpers.ConvertTemperature(body.CommandTempMin?.Value, body.CommandTempMin?.Unit, temperatureScale, 2));
 
-                var preheatMax = TemperatureHelpers.ConvertDecimalToInt(TemperatureHelpers.ConvertTemperature(body.CommandTempMax?.Value, body.CommandTempMax?.Unit, temperatureScale, 2));
-                file.PreheatMaximumTemp = preheatMax;
+                file.PreheatMaximumTemp = TemperatureHelpers.ConvertDecimalToInt(TemperatureHelpers.ConvertTemperature(body.CommandTempMax?.Value, body.CommandTempMax?.Unit, temperatureScale, 2));
             });
         }
 

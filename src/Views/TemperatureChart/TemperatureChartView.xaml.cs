@@ -276,13 +276,13 @@ namespace Insight.ArcReachHeaterData.UI.Views.TemperatureChart
 			chart.SetBinding(ChartControl.DataSourceProperty, binding);
 
 			var chartTitle = (Title)Resources["PrintableChartTitle"];
-			var versionBinding = new Binding("DataContext")
+			var dataContextBinding = new Binding("DataContext")
 			{
 				Source = this
 			};
 			// The title takes this view's data context so its bindings resolve against the view
 			// model.
-			chartTitle.SetBinding(FrameworkElement.DataContextProperty, versionBinding);
+			chartTitle.SetBinding(FrameworkElement.DataContextProperty, dataContextBinding);
 
 			chart.Titles.Add(chartTitle);
 			chart.Background = Brushes.White;
