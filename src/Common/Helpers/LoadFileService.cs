@@ -442,7 +442,7 @@ namespace Insight.ArcReachHeaterData.UI.Common.Helpers
                         // element 1 maps to TC01. Only indexes 1 to 12 fill the row; others are
                         // dropped.
                         var indexer = startIndex - 1;
-                        readingValue = (int?)System.Convert.ToInt16(TemperatureHelpers.ConvertTemperature(System.Convert.ToDecimal(reading), fileTempScale, temperatureScale, 2));
+                        readingValue = System.Convert.ToInt16(TemperatureHelpers.ConvertTemperature(System.Convert.ToDecimal(reading), fileTempScale, temperatureScale, 2));
                         var label = labelPrefix + indexer.ToString().PadLeft(2, '0');
 
                         if (tcColumns != null)
