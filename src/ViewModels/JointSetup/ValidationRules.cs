@@ -308,18 +308,9 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
                 {
                     if (value != null && (string)value!="")
                     {
-                        
-                            try
-                            {
-                                if (((string)value).Length > 0) { resultValue = int.Parse((string)value); }
-                            }
-                            catch (Exception ex)
-                            {
-                               // Non-numeric text and numbers outside the int range both end here,
-                               // with the parser's own message appended.
-                               return new System.Windows.Controls.ValidationResult(false, "Illegal characters or " + ex.Message);
-                            }
-                        
+                        var parseFailure = ParseTypedValue((string)value, out resultValue);
+                        if (parseFailure != null) { return parseFailure; }
+
                         // Min and Max are held in Celsius and converted to the current display
                         // scale, with two decimals, before comparing.
                         decimal? tmpMax = TemperatureHelpers.ConvertTemperature(ValidationWrapper.Max, "C",
@@ -377,14 +368,8 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
                             }
                             else
                             {
-                                try
-                                {
-                                    resultValue = int.Parse((string)value);
-                                }
-                                catch (Exception ex)
-                                {
-                                    return new System.Windows.Controls.ValidationResult(false, "Illegal characters or " + ex.Message);
-                                }
+                                var parseFailure = ParseTypedValue((string)value, out resultValue);
+                                if (parseFailure != null) { return parseFailure; }
                                 if (resultValue > ValidationWrapper.MaxThanField.Value)
                                 {
                                     // EvalPropertyNameMax names the bounding field in the message.
@@ -426,14 +411,8 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
                             }
                             else
                             {
-                                try
-                                {
-                                    resultValue = int.Parse((string)value);
-                                }
-                                catch (Exception ex)
-                                {
-                                    return new System.Windows.Controls.ValidationResult(false, "Illegal characters or " + ex.Message);
-                                }
+                                var parseFailure = ParseTypedValue((string)value, out resultValue);
+                                if (parseFailure != null) { return parseFailure; }
                                 if (resultValue < ValidationWrapper.MinThanField.Value)
                                 {
                                     if (ValidationWrapper.EvalPropertyNameMin != null)
@@ -468,14 +447,8 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
                     {
                         if (value != null)
                         {
-                            try
-                            {
-                                resultValue = string.IsNullOrEmpty((string)value) ? (int?)null : int.Parse((string)value);
-                            }
-                            catch (Exception ex)
-                            {
-                                return new System.Windows.Controls.ValidationResult(false, "Illegal characters or " + ex.Message);
-                            }
+                            var parseFailure = ParseTypedValue((string)value, out resultValue);
+                            if (parseFailure != null) { return parseFailure; }
                             if ((resultValue > ValidationWrapper.MaxThanField.Value) ||
                             (resultValue < ValidationWrapper.MinThanField.Value))
                             {
@@ -494,6 +467,25 @@ namespace Insight.ArcReachHeaterData.UI.ViewModels.JointSetup
             }
 
             return new System.Windows.Controls.ValidationResult(true, null);
+        }
+
+        /// <summary>
+        /// Parses the typed text; empty text gives null. Non-numeric text and numbers outside the
+        /// int range both give a failure, with the parser's own message appended, and null when the
+        /// text parses.
+        /// </summary>
+        private static System.Windows.Controls.ValidationResult ParseTypedValue(string text, out int? typedValue)
+        {
+            typedValue = null;
+            try
+            {
+                if (!string.IsNullOrEmpty(text)) { typedValue = int.Parse(text); }
+            }
+            catch (Exception ex)
+            {
+                return new System.Windows.Controls.ValidationResult(false, "Illegal characters or " + ex.Message);
+            }
+            return null;
         }
     }
 }
